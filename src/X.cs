@@ -1,0 +1,24 @@
+using System.Runtime.InteropServices;
+using System.Threading;
+
+namespace WinPlayWPF
+{
+    /// <summary>
+    /// Called by the discussion page's script (window.external.fx()) on a new comment.
+    /// </summary>
+    [ComVisible(true)]
+    public class X
+    {
+        private MainWindow wndMain;
+
+        public X(MainWindow wndMainIn)
+        {
+            wndMain = wndMainIn;
+        }
+
+        public void fx()
+        {
+            ThreadPool.QueueUserWorkItem(wndMain.PostXRequest);
+        }
+    }
+}
