@@ -144,6 +144,15 @@ namespace WinPlayWPF
             CUtility.ShowOKMessageBox("We are powered by Facebook.",this);
             e.Cancel = true;
         }
+
+        void wbMain_Navigating(object sender, System.Windows.Forms.WebBrowserNavigatingEventArgs e)
+        {
+            string strHost = e.Url.Host;
+            if (!e.Url.AbsoluteUri.StartsWith(strCurrentHost) && strHost != "facebook.com" && !strHost.EndsWith(".facebook.com"))
+            {
+                e.Cancel = true;
+            }
+        }
         
         //Functions dealing with Registrations         BEGIN
         void bwRegister_DoWork(object sender, DoWorkEventArgs e)
@@ -200,6 +209,7 @@ namespace WinPlayWPF
             WinPlayWPF.Properties.Settings.Default.LoginKey = txtLoginKey.Text;
             WinPlayWPF.Properties.Settings.Default.Phone = txtPhone.Text;
             WinPlayWPF.Properties.Settings.Default.Save();
+            strLogin = txtLoginKey.Text;
         }
 
         string GetServerResponse(string strPostData, ResponseType rt)
