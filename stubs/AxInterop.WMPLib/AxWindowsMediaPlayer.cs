@@ -10,11 +10,6 @@ namespace AxWMPLib
     public class _WMPOCXEvents_PlayStateChangeEvent
     {
         public int newState;
-
-        public _WMPOCXEvents_PlayStateChangeEvent(int newState)
-        {
-            this.newState = newState;
-        }
     }
 
     /// <summary>
