@@ -186,7 +186,7 @@ namespace WinPlayWPF
         void bwRegister_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             string strMessage = "Registrarion succeeded.\r\nOur customer care executive shall contact you shortly to confirm registration.";
-            switch ((eResult)e.Result)
+            switch (e.Error != null ? eResult.FATALERROR : (eResult)e.Result)
             {
                 case eResult.SUCCESS:
                     WinPlayWPF.Properties.Settings.Default.FreezeEMail = true;
@@ -284,7 +284,7 @@ namespace WinPlayWPF
 
         void bwMain_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            switch ((eResult)e.Result)
+            switch (e.Error != null ? eResult.FATALERROR : (eResult)e.Result)
             {
                 case eResult.SUCCESS:
                     wmpPlayer.URL = strCurrentHost;
