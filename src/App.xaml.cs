@@ -51,7 +51,15 @@ namespace WinPlayWPF
             {
                 //如果是第一次创建
                 //互斥变量
-                mt = new Mutex(true, "muVidPlay");
+                mt = new Mutex(true, "muVidPlay", out bool isOwner);
+                if (!isOwner)
+                {
+                    // A launch at the same moment created the mutex first: this one does not own it and quits.
+                    mt = null;
+                    KillSplash();
+                    App.Current.Shutdown();
+                    return;
+                }
                 // The result is stored in a static field so other code can read it without asking
                 // again.
                 IsOSMoreThanWin7 = IsVersionGreaterThanWin7();
