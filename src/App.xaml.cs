@@ -54,7 +54,8 @@ namespace WinPlayWPF
                 mt = new Mutex(true, "muVidPlay", out bool isOwner);
                 if (!isOwner)
                 {
-                    // A launch at the same moment created the mutex first: this one does not own it and quits.
+                    // A launch at the same moment created the mutex first: this one does not own it
+                    // and quits.
                     mt = null;
                     KillSplash();
                     App.Current.Shutdown();
