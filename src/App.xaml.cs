@@ -12,7 +12,7 @@ namespace WinPlayWPF
     public partial class App : Application
     {
         Mutex mt;
-        public static bool IsOSMoreThanWin7;
+        public static bool IsOSWin7OrLater;
 
         public App()
         {
@@ -20,7 +20,7 @@ namespace WinPlayWPF
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            System.Boolean createdNew = true;
+            bool isAlreadyRunning = true;
             try
             {
                 // Only the existence of the named mutex is checked here; nothing is acquired yet.
@@ -29,18 +29,17 @@ namespace WinPlayWPF
             catch (WaitHandleCannotBeOpenedException)
             {
                 // No mutex of this name exists, so this launch becomes the running instance.
-                // Despite its name, createdNew is false on this path.
-                createdNew = false;
+                isAlreadyRunning = false;
             }
             catch (Exception)
             {
                 // Any other failure to open, such as lack of access, is treated as an instance
                 // already running.
-                createdNew = true;
+                isAlreadyRunning = true;
             }
 
             //判断是否是第一次创建
-            if (createdNew == true)
+            if (isAlreadyRunning == true)
             {
                 //已有实例运行，关闭启动画面
                 KillSplash();
@@ -63,7 +62,7 @@ namespace WinPlayWPF
                 }
                 // The result is stored in a static field so other code can read it without asking
                 // again.
-                IsOSMoreThanWin7 = IsVersionGreaterThanWin7();
+                IsOSWin7OrLater = IsVersionWin7OrLater();
                 string strFileName = null;
                 // A file is taken only when exactly one argument is given; with none or several,
                 // the window opens with null.
@@ -77,10 +76,10 @@ namespace WinPlayWPF
             }
         }
 
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "FindWindow")]
+        [DllImport("user32.dll", EntryPoint = "FindWindow")]
         private static extern IntPtr FindWindow(string sClassName, string sAppName);
 
-        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "SendMessage")]
+        [DllImport("user32.dll", EntryPoint = "SendMessage")]
         private static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
 
         /// <summary>
@@ -105,9 +104,9 @@ namespace WinPlayWPF
     }
 
     /// <summary>
-    /// Minor &gt; 0 makes this true for Windows 7 itself: 6.1 gives true, while 6.0 gives false.
+    /// True from Windows 7 (6.1) on; Vista (6.0) gives false.
     /// </summary>
-    public static Boolean IsVersionGreaterThanWin7()
+    public static bool IsVersionWin7OrLater()
     {
       //Win7 6.1
       //Win8 6.2
