@@ -54,7 +54,7 @@ namespace WinPlayWPF
         private string strVideoGUID = "";
         private string strCurrentHost = "";
         private string strVideoDisplayName = "";
-        private string strBookMarkFile = "";
+        private string strBookMarkDirectory = "";
         private bool isBuffering;
 
         private BackgroundWorker bwMain = new BackgroundWorker();
@@ -65,7 +65,7 @@ namespace WinPlayWPF
         private string strPCKey;
         private CEnumWindows cee;
 
-        private string strFacebookDiscussionURL;
+        private string strFacebookDiscussionHTML;
         private string strDiscussionURL = "";
         System.Net.HttpListener listener;
 
@@ -116,9 +116,9 @@ namespace WinPlayWPF
             this.Height = (int)(SystemParameters.PrimaryScreenHeight * 3 / 4);
 
 
-            strBookMarkFile = Path.Combine(
+            strBookMarkDirectory = Path.Combine(
                  Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), strAppName);
-            if (!Directory.Exists(strBookMarkFile)) { Directory.CreateDirectory(strBookMarkFile); }
+            if (!Directory.Exists(strBookMarkDirectory)) { Directory.CreateDirectory(strBookMarkDirectory); }
             wmpPlayer.PlayStateChange += new AxWMPLib._WMPOCXEvents_PlayStateChangeEventHandler(wmpPlayer_PlayStateChange);
             wmpPlayer.CreateControl();
             ShowPanel(ePanels.VIDEO);
@@ -292,7 +292,7 @@ namespace WinPlayWPF
                     StartProgressBar("Buffering now, may take very very long time ...");
                     isBuffering = true;
                     int width = (int)(tbcMain.ActualWidth - 3 * SystemParameters.VerticalScrollBarWidth);
-                    strFacebookDiscussionURL = string.Format("<!DOCTYPE html><html xmlns:fb='http://ogp.me/ns/fb#'><head><title>Facebook Discussion</title></head><body><div id='fb-root'></div><script type='text/javascript'>window.fbAsyncInit = function() {{FB.init({{appId:'YOUR_FACEBOOK_APP_ID',status:true,xfbml:true}}); FB.Event.subscribe('comment.create', function(response){{window.external.fx();}});}};(function (d, s, id) {{var js, fjs = d.getElementsByTagName(s)[0];if (d.getElementById(id)) return;js = d.createElement(s); js.id = id;js.src = 'http://connect.facebook.net/en_US/all.js#xfbml=1';fjs.parentNode.insertBefore(js, fjs);}} (document, 'script', 'facebook-jssdk'));</script><div id=\"ix\" class=\"fb-comments\" data-href=\"{0}?uid={1}\" data-width=\"{2}\" order_by=\"reverse_time\" data-num-posts=\"10\"></div></body></html>", this.CUSTOMERASHHANDLER, strVideoGUID, width);
+                    strFacebookDiscussionHTML = string.Format("<!DOCTYPE html><html xmlns:fb='http://ogp.me/ns/fb#'><head><title>Facebook Discussion</title></head><body><div id='fb-root'></div><script type='text/javascript'>window.fbAsyncInit = function() {{FB.init({{appId:'YOUR_FACEBOOK_APP_ID',status:true,xfbml:true}}); FB.Event.subscribe('comment.create', function(response){{window.external.fx();}});}};(function (d, s, id) {{var js, fjs = d.getElementsByTagName(s)[0];if (d.getElementById(id)) return;js = d.createElement(s); js.id = id;js.src = 'http://connect.facebook.net/en_US/all.js#xfbml=1';fjs.parentNode.insertBefore(js, fjs);}} (document, 'script', 'facebook-jssdk'));</script><div id=\"ix\" class=\"fb-comments\" data-href=\"{0}?uid={1}\" data-width=\"{2}\" order_by=\"reverse_time\" data-num-posts=\"10\"></div></body></html>", this.CUSTOMERASHHANDLER, strVideoGUID, width);
                     ShowQuatatecLoginPage(false);
                     break;
                 case eResult.CANCELLED:
@@ -394,15 +394,15 @@ namespace WinPlayWPF
                 }
                 string strRandom = Convert.ToString(new Random().Next(3000, 34900));
                 bool isFree = WinPlayWPF.Properties.Settings.Default.AllowFree;
-                string strRR = GetServerResponse(string.Format("vguid={6}&uauth=x&email={0}&pccode={1}&packagecode={2}&token={3}{4}&vname={5}", strLogin, strPCKey, strPackageCode, strRandom, isFree ? "&cap=w" : "", strOriginalVideoName.Replace(' ', '+'),strVideoGUID), ResponseType.WINPLAY);
-                if (strRR == "")
+                string strServerResponse = GetServerResponse(string.Format("vguid={6}&uauth=x&email={0}&pccode={1}&packagecode={2}&token={3}{4}&vname={5}", strLogin, strPCKey, strPackageCode, strRandom, isFree ? "&cap=w" : "", strOriginalVideoName.Replace(' ', '+'),strVideoGUID), ResponseType.WINPLAY);
+                if (strServerResponse == "")
                 {
                     e.Result = eResult.LOCALINTERNETFAILURE;
                     return;
                 }
                 else
                 {
-                    if (CGetTenDigitRef.CalculateMD5Hash("OK" + strRandom + "uauth+pccode") != strRR)
+                    if (CGetTenDigitRef.CalculateMD5Hash("OK" + strRandom + "uauth+pccode") != strServerResponse)
                     {
                         e.Result = eResult.AUTHORIZATIONFAILED;
                         return;
@@ -664,7 +664,7 @@ namespace WinPlayWPF
                     }
                     else
                     {
-                        this.WriteResponse(this.strFacebookDiscussionURL, response);
+                        this.WriteResponse(this.strFacebookDiscussionHTML, response);
                     }
 
                 }
@@ -792,8 +792,8 @@ namespace WinPlayWPF
                 }
                 return;
             }
-            string strBookMarkFolder = Path.GetFullPath(strBookMarkFile).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            string strBookMarkPath = Path.GetFullPath(Path.Combine(strBookMarkFile, strVideoGUID));
+            string strBookMarkFolder = Path.GetFullPath(strBookMarkDirectory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            string strBookMarkPath = Path.GetFullPath(Path.Combine(strBookMarkDirectory, strVideoGUID));
             if (!strBookMarkPath.StartsWith(strBookMarkFolder, StringComparison.OrdinalIgnoreCase))
             {
                 CUtility.ShowOKMessageBox("This feature is not supported by this video format", this);
