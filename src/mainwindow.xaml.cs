@@ -703,14 +703,13 @@ namespace WinPlayWPF
                                 iBytePicker++;
                             }
                             #endregion
-                            int num = MainWindow.SLATESIZE;
+                            int iBytesRead = MainWindow.SLATESIZE;
                             while (true)
                             {
-                                bw.Write(data, 0, num);
+                                bw.Write(data, 0, iBytesRead);
                                 bw.Flush();
-                                int iTempRead = requestedFile.Read(data, 0, data.Length);
-                                num = iTempRead;
-                                if (iTempRead <= 0)
+                                iBytesRead = requestedFile.Read(data, 0, data.Length);
+                                if (iBytesRead <= 0)
                                 {
                                     break;
                                 }
