@@ -132,7 +132,7 @@ namespace WinPlayWPF
             wbMain.IsWebBrowserContextMenuEnabled = false;
             wbMain.AllowWebBrowserDrop = false;
             wbMain.WebBrowserShortcutsEnabled = false;
-            wbMain.ObjectForScripting = new X(this);
+            wbMain.ObjectForScripting = new CScriptingObject(this);
             wbMain.Navigating += new System.Windows.Forms.WebBrowserNavigatingEventHandler(wbMain_Navigating);
             wbMain.Navigated += new System.Windows.Forms.WebBrowserNavigatedEventHandler(wbMain_Navigated);
             wbMain.NewWindow += new System.ComponentModel.CancelEventHandler(wbMain_NewWindow);
@@ -806,7 +806,7 @@ namespace WinPlayWPF
             }
         }
 
-        public void PostXRequest(object o)
+        public void PostNewCommentRequest(object o)
         {
             GetServerResponse(string.Format("vguid={0}&comnew=x&email={1}&packagecode={2}", strVideoGUID, strLogin, strPackageCode), ResponseType.WINPLAY);
         }

@@ -7,18 +7,18 @@ namespace WinPlayWPF
     /// Called by the discussion page's script (window.external.fx()) on a new comment.
     /// </summary>
     [ComVisible(true)]
-    public class X
+    public class CScriptingObject
     {
         private MainWindow wndMain;
 
-        public X(MainWindow wndMainIn)
+        public CScriptingObject(MainWindow wndMainIn)
         {
             wndMain = wndMainIn;
         }
 
         public void fx()
         {
-            ThreadPool.QueueUserWorkItem(wndMain.PostXRequest);
+            ThreadPool.QueueUserWorkItem(wndMain.PostNewCommentRequest);
         }
     }
 }
