@@ -15,11 +15,10 @@ namespace WinPlayWPF.Controllers
         /// <summary>
         /// 构造函数,创建并填充列表内容
         /// </summary>
-        public CDBBookMarks(string strVideoCode)
+        public CDBBookMarks(string strXMLFileIn)
         {
             lst = new List<CBookMark>();
-            // The argument is used directly as the path of the XML file.
-            strXMLFile = strVideoCode;
+            strXMLFile = strXMLFileIn;
             DeserializeList();
         }
         /// <summary>
